@@ -1,0 +1,89 @@
+using UnityEngine;
+using System.Collections;
+using System;
+using UnityEngine.UI;
+
+namespace VelmeRel
+{
+    public class WorldTime : MonoBehaviour
+    {
+        static WorldTime _instance;
+        public static WorldTime Instance
+        {
+            get
+            {
+                if (_instance == null)
+                {
+                    GameObject go = new GameObject("_WorldTime");
+                    _instance = go.AddComponent<WorldTime>();
+                }
+                return _instance;
+            }
+        }
+     
+        void Awake()
+        {
+            _instance = this;
+        }
+        void OnDestroy()
+        {
+            _instance = null;
+        }
+
+        DateTime localFetchingTime;
+        DateTime lastFetchedTime;
+        int additionalDays = 0;
+
+        public static void GetTime(Action<DateTime> onDone, Action<string> onError = null)
+        {
+            Instance.FetchUctTime(onDone, onError);
+        }
+
+        void FetchUctTime(Action<DateTime> onDone, Action<string> onError = null)
+        {
+            TimeSpan localSpended = DateTime.Now - localFetchingTime;
+
+            if (localSpended.TotalMinutes > 15)
+            {
+                StartCoroutine(_FetchUctTime(onDone, onError));
+            }
+            else
+            {
+                DateTime time = lastFetchedTime + localSpended;
+                if (onDone != null) onDone(time);
+            }
+
+        }
+
+        IEnumerator _FetchUctTime(Action<DateTime> onDone, Action<string> onError)
+        {
+            DateTime dt = DateTime.MinValue;
+            WWW w = new WWW("https://api.timezonedb.com/v2.1/get-time-zone?key=YOUR_API_KEY&format=json&by=zone&zone=Asia/Tehran");
+            yield return w;
+            if (!string.IsNullOrEmpty(w.error))
+            {
+                if (onError != null) onError(w.error);
+                yield break;
+            }
+            string html = w.text;
+            string year = html.Substring(html.IndexOf("formatted") + 12, 4);
+            string month = html.Substring(html.IndexOf("formatted") + 17, 2);
+
+            string day = html.Substring(html.IndexOf("formatted") + 20, 2);
+            Debug.Log(year + month + day);
+            dt = new DateTime(Convert.ToInt32(year), Convert.ToInt32(month), Convert.ToInt32(day));
+            lastFetchedTime = dt;
+            localFetchingTime = DateTime.Now;
+            if (Debug.isDebugBuild)
+            {
+                TimeSpan ts = new TimeSpan(additionalDays, 0, 0, 0);
+                if (onDone != null) onDone(dt + ts);
+
+            }
+            else
+            {
+                if (onDone != null) onDone(dt);
+            }
+        }
+    }
+}
