@@ -50,7 +50,7 @@ public class InAppPurchases : MonoBehaviour {
 				action(index);
 		}
 		else
-			MyketHelper.Instance.PurchaseFromMyket(index, onDone);
+			AndroidBridge.Instance.DoPurchase(items[index].id, items[index].isConsumable);
     }
 
     IEnumerator DoIAPIn(float wait, int index) {
