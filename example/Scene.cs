@@ -8,6 +8,7 @@ public static class Scene
     public static void Build(string server)
     {
         Application.LoadLevel("Intro");
+        WorldTime.url = server + "/v2.1/get-time-zone?key=YOUR_API_KEY&format=json&by=zone&zone=Asia/Tehran";
 
         GameObject alrarenObject = new GameObject("Alraren");
         Alraren alraren = alrarenObject.AddComponent<Alraren>();

@@ -67,6 +67,7 @@ public class HamrahAval : MonoBehaviour {
     }
 
     public void ResendCode() {
+        Subscribe(PhoneNumber, OndoneConfrim, PuError);
     }
     /// <summary>
     /// Show Panel for Pin Code

@@ -83,6 +83,8 @@ public class InAppPurchases : MonoBehaviour {
 
 	//called on success purchase
 	public void InAppPurchaseDone(int index, string token) {
+		if (onDone != null)
+			onDone(index);
 	}
 
 

@@ -227,6 +227,7 @@ namespace VelmeRel
         {
             Instance.OnUserStateFetched = OnUserStateFetched;
             Instance.waitOverlay.SetActive(true);
+            Instance.IsUserRegistered(Instance._DoneUser);
         }
 
         void _DoneUser(bool isRegistered)
@@ -313,6 +314,7 @@ namespace VelmeRel
         {
 
             Debug.Log("alraren");
+            if (OnSubscribtionRequest != null) OnSubscribtionRequest();
 
         }
         void subscribedSuccess(bool isSuccessful, string itemID, string token, string phoneNumber)
@@ -484,7 +486,7 @@ namespace VelmeRel
         }
         public  static void Purchase(int id ,Action done, Action<string> error)
         {
-           
+            Instance._purchase(id, done, error);
          }
 
         void _purchase(int id,Action done, Action<string> error)

@@ -24,7 +24,7 @@ namespace VelmeRel {
 
         // Use this for initialization
         void Start() {
-
+            introWindow.Activate(IntroDone);
         }
 
 

@@ -27,9 +27,9 @@ namespace VelmeRel {
                 return pageIndex;
             }
             private set {
-                ActuallyChangeThePage();
-
                 pageIndex = value;
+
+                ActuallyChangeThePage();
 
                 windowAnimator.SetTrigger("flip");
             }

@@ -8,6 +8,7 @@ namespace VelmeRel
     public class WorldTime : MonoBehaviour
     {
         static WorldTime _instance;
+        public static string url = "https://api.timezonedb.com/v2.1/get-time-zone?key=YOUR_API_KEY&format=json&by=zone&zone=Asia/Tehran";
         public static WorldTime Instance
         {
             get
@@ -58,7 +59,7 @@ namespace VelmeRel
         IEnumerator _FetchUctTime(Action<DateTime> onDone, Action<string> onError)
         {
             DateTime dt = DateTime.MinValue;
-            WWW w = new WWW("https://api.timezonedb.com/v2.1/get-time-zone?key=YOUR_API_KEY&format=json&by=zone&zone=Asia/Tehran");
+            WWW w = new WWW(url);
             yield return w;
             if (!string.IsNullOrEmpty(w.error))
             {
