@@ -25,6 +25,7 @@ namespace VelmeRel
         void Awake()
         {
             _instance = this;
+            DontDestroyOnLoad(gameObject);
         }
         void OnDestroy()
         {
