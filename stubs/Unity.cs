@@ -296,12 +296,12 @@ namespace UnityEngine
             down = pressed;
             pressed = null;
             List<Routine> waiting = routines.ToList();
-            foreach (MonoBehaviour b in Shown())
-                if (!b.started && Shows(b))
-                {
-                    b.started = true;
-                    Call(b, "Start", new object[0]);
-                }
+            // Start for every script shown before the Updates, those that a Start shows too.
+            for (MonoBehaviour b = NotStarted(); b != null; b = NotStarted())
+            {
+                b.started = true;
+                Call(b, "Start", new object[0]);
+            }
             foreach (MonoBehaviour b in Shown())
                 if (b.started && Shows(b)) Call(b, "Update", new object[0]);
             foreach (Routine r in waiting)
@@ -322,6 +322,11 @@ namespace UnityEngine
         static List<MonoBehaviour> Shown()
         {
             return objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
+        }
+
+        static MonoBehaviour NotStarted()
+        {
+            return Shown().FirstOrDefault(b => !b.started);
         }
 
         static bool Shows(MonoBehaviour b)
