@@ -368,7 +368,11 @@ namespace UnityEngine
                 if (!o.destroyed && o.IsUnder(go))
                 {
                     o.destroyed = true;
-                    foreach (Component c in o.components) Call(c, "OnDestroy", new object[0]);
+                    foreach (Component c in o.components)
+                    {
+                        c.destroyed = true;
+                        Call(c, "OnDestroy", new object[0]);
+                    }
                 }
             objects.RemoveAll(o => o.destroyed);
             routines.RemoveAll(r => r.owner.gameObject.destroyed);
