@@ -139,10 +139,12 @@ public class Servers : IDisposable
         return "{\"Status\": 404, \"Message\": \"unknown action\"}";
     }
 
-    // Makes a one-time code and sends it by SMS.
+    // Makes a one-time code, not the last one again, and sends it by SMS.
     void SendCode(Phone phone, string number)
     {
-        phone.code = random.Next(1000, 10000).ToString();
+        string last = phone.code;
+        do phone.code = random.Next(1000, 10000).ToString();
+        while (phone.code == last);
         phone.codeId = (++lastId).ToString();
         Console.WriteLine("SMS to " + number + ": " + phone.code);
     }
