@@ -114,9 +114,7 @@ public class Servers : IDisposable
                 SendCode(phone, q["phone"]);
                 return "{\"Status\": 200, \"Id\": " + phone.codeId + ", \"Message\": \"code sent\"}";
             case "confirm":
-                if (phone.code == null || q["code"] != phone.code || q["opt_id"] != phone.codeId)
-                    return "{\"Status\": 500, \"Message\": \"wrong code\"}";
-                phone.code = null;
+                if (!UseCode(phone, q["code"], q["opt_id"])) return "{\"Status\": 500, \"Message\": \"wrong code\"}";
                 phone.subscribed = phone.paying;
                 return "{\"Status\": 200, \"Subscribed\": \"" + (phone.paying ? "True" : "False") + "\"}";
             case "unsubscribe":
@@ -129,14 +127,20 @@ public class Servers : IDisposable
                 SendCode(phone, q["phone"]);
                 return "{\"id\": \"" + phone.codeId + "\"}";
             case "puconfirm":
-                if (phone.code == null || q["code"] != phone.code || q["id"] != phone.codeId)
-                    return "{\"status\": \"rejected\", \"message\": \"wrong code\"}";
-                phone.code = null;
+                if (!UseCode(phone, q["code"], q["id"])) return "{\"status\": \"rejected\", \"message\": \"wrong code\"}";
                 return "{\"status\": \"waiting\", \"message\": \"confirmed\"}";
             case "consume":
                 return "{\"status\": \"" + (phone.paying ? "consumed" : "unpaid") + "\"}";
         }
         return "{\"Status\": 404, \"Message\": \"unknown action\"}";
+    }
+
+    // The code sent last, with its id, is right once.
+    bool UseCode(Phone phone, string code, string id)
+    {
+        if (phone.code == null || code != phone.code || id != phone.codeId) return false;
+        phone.code = null;
+        return true;
     }
 
     // Makes a one-time code, not the last one again, and sends it by SMS.
