@@ -207,6 +207,12 @@ public class JobTests : IDisposable
         string error = null;
         WorldTime.GetTime(t => { }, e => error = e);
         Until(() => error != null);
+
+        // An answer without the time, as a time API's error reply.
+        WorldTime.url = servers.Url + "/";
+        error = null;
+        WorldTime.GetTime(t => { }, e => error = e);
+        Until(() => error != null);
     }
 
     [Fact]

@@ -68,6 +68,11 @@ namespace VelmeRel
                 yield break;
             }
             string html = w.text;
+            if (html.IndexOf("formatted") == -1)
+            {
+                if (onError != null) onError(html);
+                yield break;
+            }
             string year = html.Substring(html.IndexOf("formatted") + 12, 4);
             string month = html.Substring(html.IndexOf("formatted") + 17, 2);
 
