@@ -312,6 +312,9 @@ public class JobTests : IDisposable
         Settle();
         Assert.False(ObscuredPrefs.HasKey("GiveKelid"));
         Assert.StartsWith("error", Answer((done, error) => Alraren.GiveKelid(() => done("done"), error)));
+        // An answer without data, from another service.
+        Alraren.Instance.url = servers.Url + "/v2.1/get-time-zone";
+        Assert.StartsWith("error", Answer((done, error) => Alraren.GiveKelid(() => done("done"), error)));
     }
 
     [Fact]

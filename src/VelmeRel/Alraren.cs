@@ -572,11 +572,11 @@ namespace VelmeRel
                 string txt = w.text.ToLower();
                 int pos = txt.IndexOf("data");
                 Debug.Log(txt);
-                if (txt.IndexOf("true", pos) != -1)
+                if (pos != -1 && txt.IndexOf("true", pos) != -1)
                 {
                     if (done != null) done();
                 }
-                else if (txt.IndexOf("false", pos) != -1)
+                else if (pos != -1 && txt.IndexOf("false", pos) != -1)
                 {
                     if (error != null) error("! ﺪﯾﺍ ﻩﺩﻮﻤﻧ ﺖﻓﺎﯾﺭﺩ ﺍﺭ ﺪﯿﻠﮐ ﻦﯾﺍ ﻼﺒﻗ ﺎﻤﺷ");
                 }
