@@ -241,6 +241,17 @@ public class JobTests : IDisposable
         Alraren.GetUserState(null);
         Settle();
         Assert.Equal(new[] { Messages.CannotConnectToServerToFetchTime }, messages);
+
+        // Over the new year: December 30th, then January 2nd.
+        Start();
+        servers.Date = new DateTime(2026, 12, 30);
+        Alraren.GetUserState(null);
+        Settle();
+        Start();
+        servers.Date = new DateTime(2027, 1, 2);
+        Alraren.GetUserState(null);
+        Settle();
+        Assert.Equal(3, rewards[rewards.Count - 1]);
     }
 
     [Fact]

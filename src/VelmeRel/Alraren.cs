@@ -287,6 +287,11 @@ namespace VelmeRel
             else
             {
                 int diff = today.DayOfYear - LastRewardDay;
+                if (diff < 0)
+                {
+                    // the last reward was in the year before
+                    diff += new DateTime(today.Year - 1, 12, 31).DayOfYear;
+                }
                 if (diff > 0)
                 {
                     gift = diff;
