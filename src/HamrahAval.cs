@@ -95,10 +95,10 @@ public class HamrahAval : MonoBehaviour {
    
     IEnumerator IESubscribe(Action<bool> done, Action<string> error) {
 
-        using (WWW hs_get = new WWW(Subscribeurl)) {
-            yield return hs_get;
-            if (string.IsNullOrEmpty(hs_get.error)) {
-                ReturnMessage = hs_get.text;
+        using (WWW www = new WWW(Subscribeurl)) {
+            yield return www;
+            if (string.IsNullOrEmpty(www.error)) {
+                ReturnMessage = www.text;
                 Debug.Log(ReturnMessage);
                 if (!string.IsNullOrEmpty(ReturnMessage)) {
                     ShowConfirmpanel();
@@ -111,21 +111,21 @@ public class HamrahAval : MonoBehaviour {
             }
             else {
                 Debug.Log("Error : ");
-                Debug.Log(hs_get.error);
+                Debug.Log(www.error);
                 done(false);
-                error(hs_get.error);
+                error(www.error);
             }
         }
     }
     IEnumerator Purchase(string item, Action<bool> done, Action<string> error)
     {
         Purchaseurl = Purchaseurl + "&sku=" + item;
-        using (WWW hs_get = new WWW(Purchaseurl))
+        using (WWW www = new WWW(Purchaseurl))
         {
-            yield return hs_get;
-            if (string.IsNullOrEmpty(hs_get.error))
+            yield return www;
+            if (string.IsNullOrEmpty(www.error))
             {
-                ReturnMessage = hs_get.text;
+                ReturnMessage = www.text;
                 Debug.Log(ReturnMessage);
                 if (!string.IsNullOrEmpty(ReturnMessage))
                 {
@@ -142,9 +142,9 @@ public class HamrahAval : MonoBehaviour {
             else
             {
                 Debug.Log("Error : ");
-                Debug.Log(hs_get.error);
+                Debug.Log(www.error);
                 done(false);
-                error(hs_get.error);
+                error(www.error);
             }
         }
     }
