@@ -49,7 +49,7 @@ public class HamrahAval : MonoBehaviour {
 
     public void UnSubscribe(string phonenumber,Action done,Action<string> error) {
         UnSubscribeurl = MainURl + "?action=unsubscribe&phone=" + phonenumber;
-        StartCoroutine(UnSubscribe(done,error));
+        StartCoroutine(IEUnSubscribe(done,error));
     }
     
     public void GetStatus(string phonenumber, Action<bool> done) {
@@ -63,7 +63,7 @@ public class HamrahAval : MonoBehaviour {
         PhoneNumber = phonenumber;
         Purchaseurl = MainURl + "?action=purchase&phone=" + phonenumber;
         Consumeurl = MainURl + "?action=consume&phone=" + phonenumber;
-        StartCoroutine(Purchase(item, done, error));
+        StartCoroutine(IEPurchase(item, done, error));
     }
 
     public void ResendCode() {
@@ -117,7 +117,7 @@ public class HamrahAval : MonoBehaviour {
             }
         }
     }
-    IEnumerator Purchase(string item, Action<bool> done, Action<string> error)
+    IEnumerator IEPurchase(string item, Action<bool> done, Action<string> error)
     {
         Purchaseurl = Purchaseurl + "&sku=" + item;
         using (WWW www = new WWW(Purchaseurl))
@@ -149,7 +149,7 @@ public class HamrahAval : MonoBehaviour {
         }
     }
 
-    IEnumerator UnSubscribe(Action done,Action<string> error) {
+    IEnumerator IEUnSubscribe(Action done,Action<string> error) {
         
         using (WWW www = new WWW(UnSubscribeurl)) {
             yield return www;
