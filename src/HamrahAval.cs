@@ -154,9 +154,9 @@ public class HamrahAval : MonoBehaviour {
         using (WWW www = new WWW(UnSubscribeurl)) {
             yield return www;
             if (string.IsNullOrEmpty(www.error)) {
-                string Result = www.text.ToLower();
-                Debug.Log(Result);
-                if (Result.IndexOf("404") == -1) {
+                string answer = www.text.ToLower();
+                Debug.Log(answer);
+                if (answer.IndexOf("404") == -1) {
                     Alraren.IsRegisteredViaStore = false;
                     if (Alraren.Instance.IsFreeFor48Hours) Alraren.ShowIntro();
                     done();
@@ -288,11 +288,11 @@ public class HamrahAval : MonoBehaviour {
         using (WWW www = new WWW(Confirmurl)) {
             yield return www;
             if (string.IsNullOrEmpty(www.error)) {
-                string Result = www.text;
-                Debug.Log(Result);
-                pos = Result.IndexOf("Status");
-                pos = Result.IndexOf(":", pos) + 2;
-                string result = Result.Substring(pos, 3);
+                string answer = www.text;
+                Debug.Log(answer);
+                pos = answer.IndexOf("Status");
+                pos = answer.IndexOf(":", pos) + 2;
+                string result = answer.Substring(pos, 3);
                 if (result =="500")
                 {
                     CodePanel.SetActive(false);
@@ -300,9 +300,9 @@ public class HamrahAval : MonoBehaviour {
                 }
                 else { 
                 
-                    pos = Result.IndexOf("Subscribed");
-                    pos = Result.IndexOf(":", pos) + 3;
-                    result = Result.Substring(pos, 4);
+                    pos = answer.IndexOf("Subscribed");
+                    pos = answer.IndexOf(":", pos) + 3;
+                    result = answer.Substring(pos, 4);
                     if (result == "True") {
                         Debug.Log("Confirmed");
                         CodePanel.SetActive(false);
