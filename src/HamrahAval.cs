@@ -179,7 +179,6 @@ public class HamrahAval : MonoBehaviour {
                 Debug.Log(ReturnMessage);
                 int pos = ReturnMessage.IndexOf("Subscribed");
                 pos = ReturnMessage.IndexOf(":", pos) + 2;
-                int pos1 = ReturnMessage.IndexOf(",", pos) - 1;
                 String result = ReturnMessage.Substring(pos, 4);
                 if (result == "True") {
                     done(true);
