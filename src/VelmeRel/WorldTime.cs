@@ -38,16 +38,16 @@ namespace VelmeRel
 
         public static void GetTime(Action<DateTime> onDone, Action<string> onError = null)
         {
-            Instance.FetchUctTime(onDone, onError);
+            Instance.FetchTime(onDone, onError);
         }
 
-        void FetchUctTime(Action<DateTime> onDone, Action<string> onError = null)
+        void FetchTime(Action<DateTime> onDone, Action<string> onError = null)
         {
             TimeSpan localSpended = DateTime.Now - localFetchingTime;
 
             if (localSpended.TotalMinutes > 15)
             {
-                StartCoroutine(_FetchUctTime(onDone, onError));
+                StartCoroutine(_FetchTime(onDone, onError));
             }
             else
             {
@@ -57,7 +57,7 @@ namespace VelmeRel
 
         }
 
-        IEnumerator _FetchUctTime(Action<DateTime> onDone, Action<string> onError)
+        IEnumerator _FetchTime(Action<DateTime> onDone, Action<string> onError)
         {
             DateTime dt = DateTime.MinValue;
             WWW w = new WWW(url);
@@ -67,16 +67,16 @@ namespace VelmeRel
                 if (onError != null) onError(w.error);
                 yield break;
             }
-            string html = w.text;
-            if (html.IndexOf("formatted") == -1)
+            string json = w.text;
+            if (json.IndexOf("formatted") == -1)
             {
-                if (onError != null) onError(html);
+                if (onError != null) onError(json);
                 yield break;
             }
-            string year = html.Substring(html.IndexOf("formatted") + 12, 4);
-            string month = html.Substring(html.IndexOf("formatted") + 17, 2);
+            string year = json.Substring(json.IndexOf("formatted") + 12, 4);
+            string month = json.Substring(json.IndexOf("formatted") + 17, 2);
 
-            string day = html.Substring(html.IndexOf("formatted") + 20, 2);
+            string day = json.Substring(json.IndexOf("formatted") + 20, 2);
             Debug.Log(year + month + day);
             dt = new DateTime(Convert.ToInt32(year), Convert.ToInt32(month), Convert.ToInt32(day));
             lastFetchedTime = dt;
