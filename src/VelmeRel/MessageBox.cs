@@ -23,7 +23,7 @@ namespace VelmeRel
             {
                 MessageStruct newRequest = new MessageStruct();
                 newRequest.messageText = message;
-                newRequest.method1 = done;
+                newRequest.yesMethod = done;
                 newRequest.type = 2;
                 queue.Add(newRequest);
             }
@@ -42,8 +42,8 @@ namespace VelmeRel
             {
                 MessageStruct newRequest = new MessageStruct();
                 newRequest.messageText = message;
-                newRequest.method1 = yes;
-                newRequest.method2 = no;
+                newRequest.yesMethod = yes;
+                newRequest.noMethod = no;
                 newRequest.type = 1;
                 queue.Add(newRequest);
             }
@@ -84,16 +84,16 @@ namespace VelmeRel
             if (queue.Count > 0)
             {
                 string msg  = queue[0].messageText;
-                var method1 = queue[0].method1;
-                var method2 = queue[0].method2;
+                var yes = queue[0].yesMethod;
+                var no = queue[0].noMethod;
                 var type =    queue[0].type;
                 if (type == 1)
                 {
-                    Ask(msg, method1, method2);
+                    Ask(msg, yes, no);
                 }
                 else if (type ==2)
                 {
-                    Show(msg, method1);
+                    Show(msg, yes);
                 }
                 queue.RemoveAt(0);
             }
@@ -104,7 +104,7 @@ namespace VelmeRel
     {
         public string messageText;
         public int type;
-        public Action method1;
-        public Action method2;
+        public Action yesMethod;
+        public Action noMethod;
     }
 }
