@@ -32,10 +32,10 @@ public class AndroidBridge : MonoBehaviour {
 
 	//bazaar
 	public void PurhcaseSucceed(string result) {
-		int indexOf0 = result.IndexOf(",");
-		string sku = result.Substring(0, indexOf0);
+		int comma = result.IndexOf(",");
+		string sku = result.Substring(0, comma);
 
-		string token = result.Substring(indexOf0 + 1, result.Length - indexOf0 - 1);
+		string token = result.Substring(comma + 1, result.Length - comma - 1);
 
 		StartCoroutine(ServerAcceptPurchase());
 
