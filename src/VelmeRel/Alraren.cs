@@ -449,7 +449,7 @@ namespace VelmeRel
             {
                 phone = SubscribtionPhoneNumber;
             }
-            string url2 = string.Format(url, phone, (1));
+            string url2 = string.Format(url, phone, 1);
 
             Debug.Log(url2);
             StartCoroutine(_GetBalance(url2, Result, error));
